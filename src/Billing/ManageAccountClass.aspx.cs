@@ -12,7 +12,6 @@ namespace Welririx.Billing
 	using Welririx.Core;
 	using Welririx.Core.Business;
 	using Welririx.Core.Data;
-	using Welririx.UI.Web.Styles;
 	using Welririx.UI.Web.Controls;
 	using Welririx.UI.Web;
 	using Welririx.UI.Web.Events;

@@ -1,0 +1,1 @@
+<%@ Page Inherits="Welririx.UI.Web.Controls.Page" %>
