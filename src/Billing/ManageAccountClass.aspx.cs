@@ -199,11 +199,11 @@ namespace Welririx.Billing
 				{
 					result += OpenPopUpinEditMode(p_strClassCode);
 					if((result.IsSuccess == true) && !this.CurrentUser.HasAccess(8428))
-						result += EnableDisableNavigationButton("NavBarClass", "btnSave", false);
+						result += EnableDisableNavigationButton("NavBarClass", "btnSave", true);
 				}
 				else if((result.IsSuccess == true) && !this.CurrentUser.HasAccess(8427))
 				{				
-					result += EnableDisableNavigationButton("NavBarClass", "btnSave", false);
+					result += EnableDisableNavigationButton("NavBarClass", "btnSave", true);
 				}
 			}
 			return result;
