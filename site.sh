@@ -10,13 +10,23 @@ if [ -n "$missing" ]; then
 fi
 dotnet build tests/Tests.csproj
 pkill -f fastcgi-mono-server4 || true
-[ -f /tmp/welririx-nginx.pid ] && kill "$(cat /tmp/welririx-nginx.pid)" 2>/dev/null || true
-nohup fastcgi-mono-server4 /applications=/:"$PWD/src" /socket=tcp:127.0.0.1:9000 > /tmp/welririx-fastcgi.log 2>&1 &
-sed "s|ROOT|$PWD/src|" nginx.conf > /tmp/welririx-nginx.conf
+pkill -f "nginx -c /tmp/welririx" || true
 sleep 1
-nginx -c /tmp/welririx-nginx.conf
-for i in $(seq 60); do curl -sf -o /dev/null http://127.0.0.1:8088/ && break; sleep 1; done
+# serve ROOT PORT: the web root ROOT on http://127.0.0.1:PORT/, its fastcgi-mono-server4 on PORT+1000
+serve() {
+	nohup fastcgi-mono-server4 /applications=/:"$1" /socket=tcp:127.0.0.1:$(($2 + 1000)) > /tmp/welririx-$2-fastcgi.log 2>&1 &
+	sed "s|ROOT|$1|; s|8088|$2|; s|9088|$(($2 + 1000))|" nginx.conf > /tmp/welririx-$2.conf
+	sleep 1
+	nginx -c /tmp/welririx-$2.conf
+	for i in $(seq 60); do curl -sf -o /dev/null http://127.0.0.1:$2/ && break; sleep 1; done
+}
+serve "$PWD/src" 8088
 echo "Start page: http://127.0.0.1:8088/"
 if [ "$1" = test ]; then
+	# A copy of the site whose user has no rights, for the rights tests.
+	rm -rf /tmp/welririx-norights
+	cp -r src /tmp/welririx-norights
+	sed -i 's/"8427,8428"/""/' /tmp/welririx-norights/Web.config
+	serve /tmp/welririx-norights 8089
 	mono "${NUGET_PACKAGES:-$HOME/.nuget/packages}"/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe tests/bin/Tests.dll
 fi
