@@ -29,7 +29,8 @@ if [ "$1" = test ]; then
 	sed -i 's/"8427,8428"/""/' /tmp/welririx-norights/Web.config
 	serve /tmp/welririx-test 8088
 	serve /tmp/welririx-norights 8089
-	mono "${NUGET_PACKAGES:-$HOME/.nuget/packages}"/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe tests/bin/Tests.dll
+	packages=$(dotnet nuget locals global-packages --list | sed 's/^global-packages: //')
+	mono "$packages"xunit.runner.console/2.9.3/tools/net48/xunit.console.exe tests/bin/Tests.dll
 else
 	serve "$PWD/src" 8088
 	echo "Start page: http://127.0.0.1:8088/"

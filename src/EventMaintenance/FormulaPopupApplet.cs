@@ -18,7 +18,7 @@ namespace Welririx.EventMaintenance
 		}
 
 		/// <summary> Opens the window titled p_Title on the formulas of event p_Event of the business object that p_Moniker names. </summary>
-		public Result InitView(bool p_Modal, string p_Moniker, string p_Event, int p_CurrentID, string p_Title, int p_Width, int p_Height, int p_Options)
+		public Result InitView(bool p_Modal, string p_Moniker, string p_Event, int p_CurrentID, string p_Title, int p_Option1, int p_Option2, int p_Option3)
 		{
 			m_BusinessObject = p_Moniker.Substring(p_Moniker.LastIndexOf('.') + 1);
 			m_Event = p_Event;
