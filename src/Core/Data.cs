@@ -82,7 +82,8 @@ namespace Welririx.Core.Data
 		{
 			string path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, ConfigurationManager.AppSettings["Database"]);
 			bool isNew = !File.Exists(path);
-			Directory.CreateDirectory(Path.GetDirectoryName(path));
+			if (isNew)
+				Directory.CreateDirectory(Path.GetDirectoryName(path));
 			SqliteConnection connection = new SqliteConnection("Data Source=" + path);
 			connection.Open();
 			string sql = "PRAGMA foreign_keys = ON;";
