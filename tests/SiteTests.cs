@@ -94,6 +94,8 @@ namespace Welririx.Tests
 			Assert.Contains(m_Tag + "Add<", m_Browser.AddClass(m_Tag + "Add"));
 			string window = m_Browser.Window(m_Browser.Post(m_Browser.Lookup, "ev", "OnAddClass"), out _);
 			Assert.Contains("already exists", m_Browser.Post(window, "ebCode", m_Tag + "Add", "ev", "OnSaveClassCode"));
+			Assert.Contains("<span class=\"error\">&#39;abc&#39; is not a valid value.", m_Browser.Post(window, "ebCode", m_Tag + "Bad", "ebEffectiveDate", "abc", "ev", "OnSaveClassCode"));
+			Assert.True(new Class { Code = m_Tag + "Bad" }.LoadByKey().IsNoDataFound);
 		}
 
 		[Fact]
@@ -109,7 +111,7 @@ namespace Welririx.Tests
 		[Fact]
 		public void DeleteRefusedWhileUsed()
 		{
-			string code = m_Tag + "Del";
+			string code = m_Tag + "Del|1";
 			m_Browser.AddClass(code);
 			Database.Execute("INSERT INTO Account VALUES (@p0, @p0)", code);
 			string refused = m_Browser.Post(m_Browser.Lookup, "ev", "OnDeleteClassCode|" + code);
@@ -129,10 +131,11 @@ namespace Welririx.Tests
 		public void SaveDisabledWithoutRights()
 		{
 			Browser browser = new Browser("SiteWithoutRights");
-			browser.Window(browser.Post(browser.Lookup, "ev", "OnAddClass"), out string add);
+			string window = browser.Window(browser.Post(browser.Lookup, "ev", "OnAddClass"), out string add);
 			browser.Window(browser.Post(browser.Lookup, "ev", "OnEditClass|X"), out string edit);
 			Assert.Contains("\"OnSaveClassCode\" disabled", add);
 			Assert.Contains("\"OnSaveClassCode\" disabled", edit);
+			Assert.DoesNotContain("parent.document", browser.Post(window, "ebCode", m_Tag + "NoRights", "ev", "OnSaveClassCode"));
 			m_Browser.Window(m_Browser.Post(m_Browser.Lookup, "ev", "OnAddClass"), out string allowed);
 			Assert.Contains("\"OnSaveClassCode\">", allowed);
 		}

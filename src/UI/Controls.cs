@@ -15,7 +15,8 @@ namespace Welririx.UI.Web.Controls
 
 	/// <summary>
 	/// Draws the applet of query value "a" (without it, a new one of setting "StartApplet"): binds its view's
-	/// controls, runs its pending child callback and then InitialLoad or the posted event "Method|argument".
+	/// controls, runs its pending child callback and then InitialLoad or the posted event "Method|argument" that a
+	/// button or grid of the view offers, unless a bound box holds a value its property can't take.
 	/// </summary>
 	public class Page : System.Web.UI.Page
 	{
@@ -54,12 +55,13 @@ namespace Welririx.UI.Web.Controls
 			View = Applet.ViewUrl.EndsWith(".ascx") ? LoadControl(Applet.ViewUrl) : this;
 			if (View != this)
 				Controls.Add(View);
-			string[] posted = (Request.Form["ev"] ?? "").Split('|');
+			string[] posted = (Request.Form["ev"] ?? "").Split(new[] { '|' }, 2);
+			bool bound = true;
 			if (Request.HttpMethod == "POST")
 			{
 				foreach (Field field in All(View).OfType<Field>())
 					field.LoadPost(Request.Form, posted);
-				Bind(true);
+				bound = Bind(true);
 			}
 			result += Applet.RunChildCallback();
 			if (!Applet.m_Loaded)
@@ -67,7 +69,7 @@ namespace Welririx.UI.Web.Controls
 				Applet.m_Loaded = true;
 				result += Applet.RunInitialLoad();
 			}
-			else if (posted[0].Length > 0)
+			else if (bound && All(View).OfType<Field>().Any(field => field.Offers(posted[0])))
 			{
 				MethodInfo method = Applet.GetType().GetMethod(posted[0]);
 				result += (Result)method.Invoke(Applet, method.GetParameters().Length == 0 ? null : new object[] { posted[1] });
@@ -77,9 +79,10 @@ namespace Welririx.UI.Web.Controls
 				AddCommand(new CmdShowMessageBox(result.Message, CmdShowMessageBox.MessageBoxType.Exclamation));
 		}
 
-		/// <summary> Copies each bound EditBox to the component property it names ("Class.Code"), or back. </summary>
-		private void Bind(bool p_In)
+		/// <summary> Copies each bound EditBox to the component property it names ("Class.Code"), or back; false when a value doesn't fit. </summary>
+		private bool Bind(bool p_In)
 		{
+			bool bound = true;
 			foreach (EditBox box in All(View).OfType<EditBox>())
 			{
 				if (box.Bind == null || p_In && Request.Form[box.ID] == null)
@@ -94,8 +97,21 @@ namespace Welririx.UI.Web.Controls
 				if (!p_In)
 					box.Text = value is DateTime date ? date.ToString("yyyy-MM-dd") : Converter.CastToString(value);
 				else
-					property.SetValue(target, box.Text.Length == 0 && type != typeof(string) ? null : Convert.ChangeType(box.Text, type));
+				{
+					try
+					{
+						property.SetValue(target, box.Text.Length == 0 && type != typeof(string) ? null : Convert.ChangeType(box.Text, type));
+					}
+					catch (FormatException)
+					{
+						string message = "InvalidValue";
+						ServerApplication.Strings.LoadLocalString(ref message, this, "InvalidValue");
+						AddCommand(new CmdSetValidationMsg(box.ID, string.Format(message, box.Text)));
+						bound = false;
+					}
+				}
 			}
+			return bound;
 		}
 
 		protected override void Render(HtmlTextWriter p_Writer)
@@ -139,6 +155,8 @@ namespace Welririx.UI.Web.Controls
 	{
 		public virtual object Value { get { return null; } }
 		internal virtual void LoadPost(NameValueCollection p_Form, string[] p_Event) { }
+		/// <summary> Whether the control posts event p_Event. </summary>
+		internal virtual bool Offers(string p_Event) { return false; }
 		protected ChildVisualApplet Applet { get { return ((Page)Page).Applet; } }
 		protected string Disabled { get { return Applet.IsDisabled(ID) ? " disabled" : ""; } }
 		protected static string Encode(object p_Text) { return HttpUtility.HtmlAttributeEncode(Converter.CastToString(p_Text)); }
@@ -181,6 +199,8 @@ namespace Welririx.UI.Web.Controls
 		public string Event { get; set; }
 		public string Text { get; set; }
 
+		internal override bool Offers(string p_Event) { return p_Event == Event && !Applet.IsDisabled(ID); }
+
 		protected override void Render(HtmlTextWriter p_Writer)
 		{
 			p_Writer.Write("<button name=\"ev\" value=\"{0}\"{1}>{2}</button>", Event, Disabled, Text);
@@ -215,6 +235,8 @@ namespace Welririx.UI.Web.Controls
 		}
 
 		public override object Value { get { return State; } }
+
+		internal override bool Offers(string p_Event) { return p_Event == EditEvent || p_Event == DeleteEvent; }
 
 		internal override void LoadPost(NameValueCollection p_Form, string[] p_Event)
 		{
