@@ -134,7 +134,7 @@ namespace Welririx.UI.Web
 			return Result.Success;
 		}
 
-		protected string LoadLocalString(string p_ID, params object[] p_Args)
+		protected internal string LoadLocalString(string p_ID, params object[] p_Args)
 		{
 			string text = p_ID;
 			ServerApplication.Strings.LoadLocalString(ref text, this, p_ID);

@@ -104,9 +104,7 @@ namespace Welririx.UI.Web.Controls
 					}
 					catch (FormatException)
 					{
-						string message = "InvalidValue";
-						ServerApplication.Strings.LoadLocalString(ref message, this, "InvalidValue");
-						AddCommand(new CmdSetValidationMsg(box.ID, string.Format(message, box.Text)));
+						AddCommand(new CmdSetValidationMsg(box.ID, Applet.LoadLocalString("InvalidValue", box.Text)));
 						bound = false;
 					}
 				}
