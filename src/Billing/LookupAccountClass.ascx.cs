@@ -101,7 +101,6 @@ namespace Welririx.Billing
 		protected override Result InitialLoad()
 		{
 			Result res = Result.Success;
-            Grid grid = (Grid) this.FindControl(m_DEFAULTGridName);
             CheckBox ckActiveOnly = (CheckBox)this.FindControl("SearchCheck_ckEffectiveOnly");
 
 			object ActiveOnly = this.GetStateValue(m_STATE_ClassCodeEffectiveOnly);

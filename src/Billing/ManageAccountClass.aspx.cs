@@ -350,7 +350,7 @@ namespace Welririx.Billing
                 // Move key value to bus ojb
                 int nHdlrKey = (int)p_SelectedRecord[0];
 
-                IClass accountClass = (IClass)(this.CompList.GetByID(m_CLASSObj) as IClass);
+                IClass accountClass = this.CompList.GetByID(m_CLASSObj) as IClass;
 
                 if (accountClass != null)
                 {
@@ -402,7 +402,7 @@ namespace Welririx.Billing
                 // Move key value to bus ojb
                 int nHdlrKey = (int)p_SelectedRecord[0];
 
-                IClass accountClass = (IClass)(this.CompList.GetByID(m_CLASSObj) as IClass);
+                IClass accountClass = this.CompList.GetByID(m_CLASSObj) as IClass;
 
                 if (accountClass != null)
                 {
