@@ -113,11 +113,11 @@ namespace Welririx.Billing
 					ckActiveOnly.Checked = false;
 			}
 
-			object TheValue = this.GetStateValue(m_STATE_ClassCode);
+			object ClassCode = this.GetStateValue(m_STATE_ClassCode);
 			string strClassCode = Welririx.Core.Business.NullDefault.StringDefault;
-			if (TheValue != null)
+			if (ClassCode != null)
 			{
-				strClassCode = Converter.CastToString(TheValue);
+				strClassCode = Converter.CastToString(ClassCode);
 				EditBox txClassCode = (EditBox)this.FindControl("SearchEdit_ebClassCode");
 				if(txClassCode != null)
 				{

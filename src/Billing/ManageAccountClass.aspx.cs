@@ -192,12 +192,12 @@ namespace Welririx.Billing
 			result += base.InitialLoad();
 			if(result.IsSuccess)
 			{
-				string p_strClassCode = GetSessionValue(this.GetStateValue("ClassCode"));
-				string p_strMode = GetSessionValue(this.GetStateValue("Mode"));
+				string strClassCode = GetSessionValue(this.GetStateValue("ClassCode"));
+				string strMode = GetSessionValue(this.GetStateValue("Mode"));
 				//If Edit mode, open in Edit Mode
-				if(p_strMode.Equals(m_EDITMode) && p_strClassCode != Welririx.Core.Business.NullDefault.StringDefault)
+				if(strMode.Equals(m_EDITMode) && strClassCode != Welririx.Core.Business.NullDefault.StringDefault)
 				{
-					result += OpenPopUpinEditMode(p_strClassCode);
+					result += OpenPopUpinEditMode(strClassCode);
 					if((result.IsSuccess == true) && !this.CurrentUser.HasAccess(8428))
 						result += EnableDisableNavigationButton("NavBarClass", "btnSave", true);
 				}
